@@ -1,0 +1,4 @@
+namespace TestApp {
+    public partial class App : System.Windows.Application {
+    }
+}
