@@ -10,7 +10,7 @@ namespace SmartPaginator.Extensions
         public static readonly DependencyProperty ItemOffsetProperty =
             DependencyProperty.RegisterAttached("ItemOffset", typeof(double), typeof(ListExtensions), new FrameworkPropertyMetadata(77d));
 
-        public static double GetItemOffset(DependencyObject element)
+        public static double GetItemOffset(this DependencyObject element)
         {
             return (double)element.GetValue(ItemOffsetProperty);
         }

@@ -10,7 +10,7 @@ namespace SmartPaginator.Extensions
         /// <summary>
         /// Gets the DataTemplate of the header.
         /// </summary>
-        public static DataTemplate GetHeaderTemplate(DependencyObject element)
+        public static DataTemplate GetHeaderTemplate(this DependencyObject element)
         {
             return (DataTemplate)element.GetValue(HeaderTemplateProperty);
         }
@@ -32,7 +32,7 @@ namespace SmartPaginator.Extensions
         /// <summary>
         /// Gets the DataTemplate of the footer.
         /// </summary>
-        public static DataTemplate GetFooterTemplate(DependencyObject element)
+        public static DataTemplate GetFooterTemplate(this DependencyObject element)
         {
             return (DataTemplate)element.GetValue(FooterTemplateProperty);
         }
