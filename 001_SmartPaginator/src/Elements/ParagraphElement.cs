@@ -128,14 +128,10 @@ namespace SmartPaginator.Elements
                 harvestedElement.AddChildElement(lineCopy);
                 remainingHeight -= line.Height;
                 context.MarkAsFullyHarvested(line);
-
-                // The paragraph counts as finished only once its last line has been taken.
-                if (Children.IndexOf(line) == Children.Count - 1)
-                {
-                    context.MarkAsFullyHarvested(this);
-                }
             }
 
+            // Every line has been taken, or there were none (an empty paragraph), so it is finished.
+            context.MarkAsFullyHarvested(this);
             return remainingHeight;
         }
 
