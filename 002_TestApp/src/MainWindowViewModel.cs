@@ -16,9 +16,10 @@ namespace TestApp
    {
       #region Properties
       /// <summary>
-      /// Every file in this folder is treated as a XAML flow document, keyed by its file name.
+      /// Every file in this folder is treated as a XAML flow document, keyed by its file name. The
+      /// build copies the sample documents into it, beside the executable.
       /// </summary>
-      protected const String FOLDER = @"C:\Userdata\Sandbox\Paginator\TestApp\SampleDocuments";
+      protected static readonly String FOLDER = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleDocuments");
 
       public DocumentPaginator SystemPaginator { get; private set; }
       public SmartDocumentPaginator CustomPaginator { get; private set; }
