@@ -18,6 +18,7 @@ namespace SmartPaginator
         private Stream stream;
         private Package package;
         private XpsDocument document;
+        private Uri packageUri;
                 
         public XpsDocumentWrapper(DocumentPaginator paginator, Stream stream)
         {
@@ -29,7 +30,8 @@ namespace SmartPaginator
             string packageUriString = String.Format("pack://XpsDocumentWrapper.{0}.xps", Guid.NewGuid().ToString());
             // The package must be registered before the XpsDocument is created with this URI, or
             // the document cannot resolve its parts.
-            PackageStore.AddPackage(new Uri(packageUriString), Package);
+            packageUri = new Uri(packageUriString);
+            PackageStore.AddPackage(packageUri, Package);
             InnerDocument = new XpsDocument(Package, CompressionOption.SuperFast, packageUriString);
             XpsSerializationManager serializationManager = new XpsSerializationManager(new XpsPackagingPolicy(InnerDocument), false);
             // Serializes every page at construction, so the paginator is fully run here and later
@@ -89,8 +91,8 @@ namespace SmartPaginator
         }
 
         /// <summary>
-        /// Closes the document before the package, and the package before the stream. Runs only
-        /// once, and only when called from Dispose.
+        /// Closes the document before the package, and the package before the stream, and takes
+        /// the package out of the PackageStore. Runs only once, and only when called from Dispose.
         /// </summary>
         protected virtual void Dispose(bool isDisposing)
         {
@@ -98,6 +100,7 @@ namespace SmartPaginator
             {
                 // Close underlying xps document
                 InnerDocument.Close();
+                PackageStore.RemovePackage(packageUri);
                 Package.Close();
                 Package = null;
 

@@ -110,6 +110,15 @@ namespace SmartPaginator.Elements
 
             harvestedElement = null;
 
+            // A container with no blocks is finished on its first visit and gives an empty copy,
+            // so the blocks after it still follow.
+            if (Items.Count == 0 && !context.IsFullyHarvested(this))
+            {
+                harvestedElement = GetEmptyCopy();
+                harvestedElement.Margin = margin;
+                context.MarkAsFullyHarvested(this);
+            }
+
             IBlockElement previousChild = null;
 
             foreach (UIElement element in Items)
@@ -130,8 +139,8 @@ namespace SmartPaginator.Elements
 
                 if (harvestedElement == null)
                 {
-                    // The copy is only created once a child yields content, so a container that
-                    // takes nothing returns null.
+                    // The copy is only created once a child yields content, so a container whose
+                    // blocks do not fit returns null.
                     harvestedElement = GetEmptyCopy();
                     harvestedElement.Margin = margin;
                 }
@@ -139,6 +148,11 @@ namespace SmartPaginator.Elements
                 harvestedElement.AddChildElement(harvestedChild as UIElement);
 
                 previousChild = child;
+
+                // A child that continues on the next page ends this one, so no later block is
+                // placed ahead of its rest.
+                if (!context.IsFullyHarvested(element))
+                    return remainingHeight;
 
                 // If this is the last element, then the container is fully harvested here
                 if (Items.IndexOf(element) == Items.Count - 1)

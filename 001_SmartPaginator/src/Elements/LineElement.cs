@@ -106,14 +106,18 @@ namespace SmartPaginator.Elements
         //it is therefore then pushed to a new page/container
         public LineElement GetCopy()
         {
-            // Children are copied one by one because a UIElement cannot belong to two panels.
-            // Their Canvas.Left offsets are not carried over here.
+            // Children are copied one by one because a UIElement cannot belong to two panels, each
+            // at its own Canvas.Left offset.
             LineElement copy = new LineElement();
             copy.Height = this.Height;
             copy.Width = this.Width;
             copy.CurrentWidth = this.CurrentWidth;
             foreach (InlineElement element in this.Children)
-                copy.Children.Add(element.GetCopy());
+            {
+                InlineElement elementCopy = element.GetCopy();
+                Canvas.SetLeft(elementCopy, Canvas.GetLeft(element));
+                copy.Children.Add(elementCopy);
+            }
             return copy;
         }
         #endregion Protected Methods

@@ -153,6 +153,15 @@ namespace SmartPaginator.Elements
             // took part of this item.
             bool isPartiallyHarvested = context.IsPartiallyHarvested(this);
 
+            // An item with no blocks is finished on its first visit and gives a copy with its
+            // marker alone.
+            if (Items.Count == 0)
+            {
+                harvestedElement = GetEmptyCopy();
+                harvestedElement.Margin = margin;
+                context.MarkAsFullyHarvested(this);
+            }
+
             IBlockElement siblingElement = null;
             IBlockElement blockChild;
             IBlockElement subsetChild;

@@ -205,14 +205,15 @@ namespace SmartPaginator.Elements
 
 
         /// <summary>
-        /// True only when the logical parent is a PageElement or a Section.
+        /// True only when the logical parent is a PageElement, or a SectionElement that is itself a
+        /// direct child.
         /// </summary>
         static public bool IsDirectChild(FrameworkElement element)
         {
             DependencyObject parent = element.Parent;
 
             if (parent is PageElement) return true;
-            if (parent is Section) return true;
+            if (parent is SectionElement) return IsDirectChild((FrameworkElement)parent);
 
             return false;
         }

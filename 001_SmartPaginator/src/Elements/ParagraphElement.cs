@@ -175,6 +175,7 @@ namespace SmartPaginator.Elements
         private void CalculateLines(double width)
         {
             Children.Clear();
+            CurrentLine = null;
             width = CalculateMaxWidth(width);
             var source = new SmartTextSource(Source.Inlines);
             var formatter = TextFormatter.Create(TextFormattingMode.Ideal);
@@ -193,8 +194,8 @@ namespace SmartPaginator.Elements
                     TextParagraphProperties, null))
                 {
                     // A single character that is too wide for the line goes onto a new line
-                    // instead.
-                    if (line.HasOverflowed && line.Length == 1)
+                    // instead, unless the line is still empty.
+                    if (line.HasOverflowed && line.Length == 1 && remainingWidth < width)
                     {
                         CurrentLine = new LineElement();
                         continue;

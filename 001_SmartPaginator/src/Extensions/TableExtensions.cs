@@ -10,7 +10,7 @@ namespace SmartPaginator.Extensions
         /// <summary>
         /// The header row count of a table.
         /// </summary>
-        public static readonly DependencyProperty HeaderRowCountProperty = DependencyProperty.RegisterAttached("HeaderRowCount", typeof(int), typeof(ListExtensions), new FrameworkPropertyMetadata(0));
+        public static readonly DependencyProperty HeaderRowCountProperty = DependencyProperty.RegisterAttached("HeaderRowCount", typeof(int), typeof(TableExtensions), new FrameworkPropertyMetadata(0));
 
         /// <summary>
         /// Gets the header row count of a particular element.

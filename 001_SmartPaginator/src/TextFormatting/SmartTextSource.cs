@@ -34,13 +34,15 @@ namespace SmartPaginator.TextFormatting
             foreach (var inline in inlines)
                 ExtractFragments(inline);
 
-            // FullText holds only Run text, so its indexes match the source indexes only when
-            // every fragment is a Run.
+            // FullText holds the Run text and an object replacement character for each embedded
+            // UI container, so its indexes match the source indexes.
             var sb = new StringBuilder();
             
             foreach (var fragment in Fragments)
                 if (fragment.Source is Run)
                     sb.Append(((Run)fragment.Source).Text);
+                else
+                    sb.Append('\uFFFC', fragment.Length);
 
             FullText = sb.ToString();
         }
@@ -122,7 +124,7 @@ namespace SmartPaginator.TextFormatting
         public override TextSpan<CultureSpecificCharacterBufferRange> GetPrecedingText(
             int textSourceCharacterIndexLimit)
         {
-            // Assumes the limit is within FullText; CharacterBufferRange throws if it is longer.
+            // FullText is as long as the source, so a limit within the source is within FullText.
             var bufferRange = new CharacterBufferRange(FullText, 0, textSourceCharacterIndexLimit);                              
             return new TextSpan<CultureSpecificCharacterBufferRange>(
                 textSourceCharacterIndexLimit,
