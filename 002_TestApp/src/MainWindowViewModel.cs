@@ -170,6 +170,14 @@ namespace TestApp
       /// </summary>
       private void Repaginate()
       {
+         // A file whose root is not a FlowDocument leaves both viewers empty.
+         if (SelectedDocument == null)
+         {
+            MessageBox.Show(String.Format("The file '{0}' is not a flow document.", SelectedDocumentName));
+            SystemPaginatedDocument = CustomPaginatedDocument = null;
+            return;
+         }
+
          // Build a paginator
          SystemPaginator = ((IDocumentPaginatorSource)SelectedDocument).DocumentPaginator;
          SystemPaginatedDocument = DocumentPaginatorExtensions.Paginate(SystemPaginator).FixedDocumentSequence;
