@@ -297,7 +297,7 @@ namespace SmartPaginator.Elements
             {
                 if (_DefaultTemplate == null)
                 {
-                    System.Uri resource = new System.Uri("SmartPaginator;component/Resources/ListItemElementtemplate.xaml", System.UriKind.Relative);
+                    System.Uri resource = new System.Uri("SmartPaginator;component/Resources/ListItemElementTemplate.xaml", System.UriKind.Relative);
                     System.Windows.Resources.StreamResourceInfo info = System.Windows.Application.GetResourceStream(resource);
                     var loader = new System.Windows.Markup.XamlReader();
                     _DefaultTemplate = (ControlTemplate)loader.LoadAsync(info.Stream);
