@@ -14,10 +14,10 @@ namespace SmartPaginator
     /// </summary>
     public class XpsDocumentWrapper : System.IDisposable, IDocumentPaginatorSource
     {
-        private bool IsDisposed;
+        private bool isDisposed;
         private Stream stream;
         private Package package;
-        private XpsDocument document;
+        private XpsDocument innerDocument;
         private Uri packageUri;
                 
         public XpsDocumentWrapper(DocumentPaginator paginator, Stream stream)
@@ -68,8 +68,8 @@ namespace SmartPaginator
 
         protected XpsDocument InnerDocument
         {
-            get { return document; }
-            private set { document = value; }
+            get { return innerDocument; }
+            private set { innerDocument = value; }
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace SmartPaginator
         /// </summary>
         protected virtual void Dispose(bool isDisposing)
         {
-            if (!IsDisposed && isDisposing)
+            if (!isDisposed && isDisposing)
             {
                 // Close underlying xps document
                 InnerDocument.Close();
@@ -109,7 +109,7 @@ namespace SmartPaginator
                 Stream = null;
 
                 // Remember that we are disposed.
-                IsDisposed = true;
+                isDisposed = true;
             }
         }
     }

@@ -150,9 +150,9 @@ namespace TestApp
          SelectedDocument = result;
       }
 
-      private FlowDocument LoadDocument(String SelectedDocumentName)
+      private FlowDocument LoadDocument(String documentName)
       {
-         String path = String.Format(@"{0}\{1}", FOLDER, SelectedDocumentName);
+         String path = String.Format(@"{0}\{1}", FOLDER, documentName);
          using (FileStream stream = File.OpenRead(path))
          using (XmlReader reader = XmlReader.Create(stream))
          {

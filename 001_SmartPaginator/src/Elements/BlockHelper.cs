@@ -7,15 +7,15 @@ namespace SmartPaginator.Elements
     {
         /// <summary>
         /// Same collapse rule as the list item's margin, but left and right fall back to 0 when NaN
-        /// or infinite. elementB must be non-null whenever elementA is.
+        /// or infinite. element must be non-null whenever previousElement is.
         /// </summary>
-        public static Thickness GetAdjustedMargin(IBlockElement elementA, IBlockElement elementB, Thickness sourceMargin)
+        public static Thickness GetAdjustedMargin(IBlockElement previousElement, IBlockElement element, Thickness sourceMargin)
         {
             double? top = null;
-            if (elementA != null)
+            if (previousElement != null)
             {
-                top = elementA.CalculateBottomMargin();
-                double topMargin = elementB.CalculateTopMargin();
+                top = previousElement.CalculateBottomMargin();
+                double topMargin = element.CalculateTopMargin();
                 if (topMargin > top) top = topMargin;
             }
             else

@@ -395,15 +395,15 @@ namespace SmartPaginator.Elements
 
             StringBuilder markerText = new StringBuilder();
             int nSymbols = symbols.Length;
-            int numberArray = index;
+            int symbolIndex = index;
 
             if (index >= nSymbols)
             {
-                numberArray = index % nSymbols;
+                symbolIndex = index % nSymbols;
                 markerText.Append(GetMarkerText((index / nSymbols), symbols).TrimEnd('.'));
             }
 
-            markerText.Append(symbols[numberArray]);
+            markerText.Append(symbols[symbolIndex]);
             markerText.Append(".");
             return markerText.ToString();
         }
@@ -420,7 +420,7 @@ namespace SmartPaginator.Elements
             string[] letters = new string[] { "m", "cm", "d", "cd", "c", "xc", "l", "xl", "x", "ix", "v", "iv", "i" };
             StringBuilder result = new StringBuilder();
             
-            for (int i = 0; i < 13; i++)
+            for (int i = 0; i < numbers.Length; i++)
             {
                 while (index >= numbers[i])
                 {

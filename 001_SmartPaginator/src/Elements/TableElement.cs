@@ -368,7 +368,7 @@ namespace SmartPaginator.Elements
         protected void ImportColumns()
         {
             TableGrid.ColumnDefinitions.Clear();
-            bool autoColumns = false;
+            bool hasStarColumn = false;
             foreach (TableColumn column in Source.Columns)
             {
                 ColumnDefinition myColumn = new ColumnDefinition();
@@ -376,13 +376,13 @@ namespace SmartPaginator.Elements
                 // Star widths are already proportional, so Auto columns are only turned into equal
                 // stars when no column uses a star width.
                 if (column.Width.GridUnitType == GridUnitType.Star)
-                    autoColumns = true;//>= 1 column's width = star type
+                    hasStarColumn = true;//>= 1 column's width = star type
                 TableGrid.ColumnDefinitions.Add(myColumn);
             }
 
             ColumnCount = Source.Columns.Count;
 
-            if (!autoColumns)
+            if (!hasStarColumn)
             {
                 foreach (ColumnDefinition column in TableGrid.ColumnDefinitions)
                 {
@@ -517,11 +517,11 @@ namespace SmartPaginator.Elements
                 TableColumn column = Source.Columns[i];
                 if (column.Background != null)
                 {
-                    Border tableRowBackground = new Border();
-                    tableRowBackground.Background = column.Background;
-                    Grid.SetColumn(tableRowBackground, i);
-                    Grid.SetRowSpan(tableRowBackground, TableGrid.RowDefinitions.Count);
-                    TableGrid.Children.Insert(0, tableRowBackground);
+                    Border tableColumnBackground = new Border();
+                    tableColumnBackground.Background = column.Background;
+                    Grid.SetColumn(tableColumnBackground, i);
+                    Grid.SetRowSpan(tableColumnBackground, TableGrid.RowDefinitions.Count);
+                    TableGrid.Children.Insert(0, tableColumnBackground);
                 }
             }
         }
