@@ -228,11 +228,11 @@ namespace SmartPaginator
             IBlockElement harvestedElement;
             // Each Harvest call returns the next page's worth of content from the root; the loop
             // ends once no element is returned.
-            double pageRemaining = root.Harvest(context, ContentBox.Height, null, out harvestedElement);
+            root.Harvest(context, ContentBox.Height, null, out harvestedElement);
             while (harvestedElement != null)
             {
                 harvestedElements.Add(harvestedElement as PageElement);
-                pageRemaining = root.Harvest(context, ContentBox.Height, null, out harvestedElement);
+                root.Harvest(context, ContentBox.Height, null, out harvestedElement);
             }
 
             // Pages are arranged at their fixed page height only after every harvest has run.

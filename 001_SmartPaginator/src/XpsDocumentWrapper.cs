@@ -12,7 +12,7 @@ namespace SmartPaginator
     /// Holds an XPS package built from a paginator and keeps its stream open until disposal,
     /// because the returned fixed document reads from that package.
     /// </summary>
-    public class XpsDocumentWrapper : System.IDisposable, IDocumentPaginatorSource
+    public class XpsDocumentWrapper : IDisposable, IDocumentPaginatorSource
     {
         private bool isDisposed;
         private Stream stream;

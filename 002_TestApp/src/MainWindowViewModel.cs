@@ -157,8 +157,7 @@ namespace TestApp
          using (XmlReader reader = XmlReader.Create(stream))
          {
             // The result is null when the root element of the file is not a FlowDocument.
-            FlowDocument result = XamlReader.Load(reader) as FlowDocument;
-            return result;
+            return XamlReader.Load(reader) as FlowDocument;
          }
       }
       #endregion

@@ -1,4 +1,3 @@
-using SmartPaginator.Elements;
 using System.Windows;
 
 namespace SmartPaginator.Elements

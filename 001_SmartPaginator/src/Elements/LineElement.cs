@@ -1,4 +1,3 @@
-using SmartPaginator.Elements;
 using System.Windows;
 using System.Windows.Controls;
 using System;
@@ -78,8 +77,7 @@ namespace SmartPaginator.Elements
 
         protected override Size ArrangeOverride(Size arrangeSize)
         {
-            Size baseSize = base.ArrangeOverride(arrangeSize);
-            return baseSize;
+            return base.ArrangeOverride(arrangeSize);
         }
 
         /// <summary>

@@ -30,8 +30,7 @@ namespace SmartPaginator.Elements
         /// </summary>
         public override IBlockElement GetEmptyCopy()
         {
-            var copy = new ListElement(List);
-            return copy;
+            return new ListElement(List);
         }
 
         public override double CalculateBottomMargin()

@@ -3,6 +3,8 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using SmartPaginator.Extensions;
 using System.Windows;
+using System.Windows.Markup;
+using System.Windows.Resources;
 using System.Text;
 using System.Windows.Xps.Packaging;
 using System.Windows.Xps;
@@ -54,7 +56,7 @@ namespace SmartPaginator.Elements
 
                 foreach (Block subsource in source.Blocks)
                 {
-                    UIElement child = (UIElement)factory.GetElementForContent(subsource);
+                    UIElement child = factory.GetElementForContent(subsource);
                     Items.Add(child);
                 }
             }
@@ -123,8 +125,7 @@ namespace SmartPaginator.Elements
         /// </summary>
         public virtual IBlockElement GetEmptyCopy()
         {
-            ListItemElement element = new ListItemElement(Source);
-            return element;
+            return new ListItemElement(Source);
         }
 
         /// <summary>
@@ -297,9 +298,9 @@ namespace SmartPaginator.Elements
             {
                 if (_DefaultTemplate == null)
                 {
-                    System.Uri resource = new System.Uri("SmartPaginator;component/Resources/ListItemElementTemplate.xaml", System.UriKind.Relative);
-                    System.Windows.Resources.StreamResourceInfo info = System.Windows.Application.GetResourceStream(resource);
-                    var loader = new System.Windows.Markup.XamlReader();
+                    Uri resource = new Uri("SmartPaginator;component/Resources/ListItemElementTemplate.xaml", UriKind.Relative);
+                    StreamResourceInfo info = Application.GetResourceStream(resource);
+                    var loader = new XamlReader();
                     _DefaultTemplate = (ControlTemplate)loader.LoadAsync(info.Stream);
                 }
                 return _DefaultTemplate;

@@ -159,8 +159,7 @@ namespace SmartPaginator.Elements
                 CalculateLines(constraint.Width);
             }
 
-            var desiredSize = base.MeasureOverride(constraint);
-            return desiredSize;
+            return base.MeasureOverride(constraint);
         }
 
         protected override Size ArrangeOverride(Size arrangeBounds)
@@ -209,7 +208,7 @@ namespace SmartPaginator.Elements
                     CurrentLine.AdvanceInsertionPoint(offset);
                     using (var dc = lineElement.RenderOpen())
                     {
-                        line.Draw(dc, new System.Windows.Point(0, 0), InvertAxes.None);
+                        line.Draw(dc, new Point(0, 0), InvertAxes.None);
                     }
 
                     if (line.NewlineLength > 0)

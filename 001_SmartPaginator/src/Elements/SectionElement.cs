@@ -32,9 +32,7 @@ namespace SmartPaginator.Elements
 
         public override IBlockElement GetEmptyCopy()
         {
-            SectionElement copy = new SectionElement(Section);
-
-            return copy;
+            return new SectionElement(Section);
         }
     }
 }

@@ -547,16 +547,12 @@ namespace SmartPaginator.Elements
 
         protected override Size MeasureOverride(Size constraint)
         {
-            Size size = base.MeasureOverride(constraint);
-
-            return size;
+            return base.MeasureOverride(constraint);
         }
 
         protected override Size ArrangeOverride(Size arrangeBounds)
         {
-            Size size = base.ArrangeOverride(arrangeBounds);
-
-            return size;
+            return base.ArrangeOverride(arrangeBounds);
         }
 
         #endregion

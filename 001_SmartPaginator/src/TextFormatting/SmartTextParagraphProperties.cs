@@ -9,9 +9,9 @@ namespace SmartPaginator.TextFormatting
     {
         private TextRunProperties _DefaultTextRunProperties;
         private bool _FirstLineInParagraph;
-        private System.Windows.FlowDirection _FlowDirection;
+        private FlowDirection _FlowDirection;
         private double _LineHeight;
-        private System.Windows.TextAlignment _TextAlignment;
+        private TextAlignment _TextAlignment;
         
         public SmartTextParagraphProperties(Block element)
         {
@@ -51,7 +51,7 @@ namespace SmartPaginator.TextFormatting
             get { return _FirstLineInParagraph; }
         }
 
-        public override System.Windows.FlowDirection FlowDirection
+        public override FlowDirection FlowDirection
         {
             get { return _FlowDirection; }
         }
@@ -66,7 +66,7 @@ namespace SmartPaginator.TextFormatting
             get { return _LineHeight; }
         }
 
-        public override System.Windows.TextAlignment TextAlignment
+        public override TextAlignment TextAlignment
         {
             get { return _TextAlignment; }
         }
@@ -76,9 +76,9 @@ namespace SmartPaginator.TextFormatting
             get { return null; }
         }
 
-        public override System.Windows.TextWrapping TextWrapping
+        public override TextWrapping TextWrapping
         {
-            get { return System.Windows.TextWrapping.Wrap; }
+            get { return TextWrapping.Wrap; }
         }
     }
 }

@@ -16,7 +16,7 @@ namespace SmartPaginator.TextFormatting
     {
         private Brush _BackgroundBrush;
         private BaselineAlignment _BaselineAlignment;
-        private System.Globalization.CultureInfo _CultureInfo;
+        private CultureInfo _CultureInfo;
         private double _FontHintingEmSize;
         private double _FontRenderingEmSize;
         private Brush _ForegroundBrush;
