@@ -1,16 +1,8 @@
-#pragma warning disable 1591
-
 namespace TestApp {
     
     
-    /// <summary>
-    /// MainWindow
-    /// </summary>
     public partial class MainWindow : System.Windows.Window {
         
-        /// <summary>
-        /// MainWindow
-        /// </summary>
         public MainWindow() {
             // The data context is set before InitializeComponent so the XAML bindings resolve
             // against the view model at load.
@@ -19,4 +11,3 @@ namespace TestApp {
         }
     }
 }
-#pragma warning restore 1591
