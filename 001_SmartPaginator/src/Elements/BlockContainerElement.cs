@@ -154,12 +154,9 @@ namespace SmartPaginator.Elements
                 if (!context.IsFullyHarvested(element))
                     return remainingHeight;
 
-                // If this is the last element, then the container is fully harvested here
+                // The child is fully harvested here, so after the last one the container is too.
                 if (Items.IndexOf(element) == Items.Count - 1)
-                {
-                    if (context.IsFullyHarvested(element))
-                        context.MarkAsFullyHarvested(this);
-                }
+                    context.MarkAsFullyHarvested(this);
             }
 
             return remainingHeight;
